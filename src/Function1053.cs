@@ -15,7 +15,7 @@ using MisDataSaveDate.Helper;
 
 namespace MesServerFunctions
 {
-    public class Db
+    public partial class Db
     {
     }
 
@@ -187,6 +187,7 @@ namespace MesServerFunctions
 
         public void fun_HeartBeatMIS(CustomeEvetnArgs e)
         {
+            ThreadPool.QueueUserWorkItem(new WaitCallback(HeartBeat), e);
         }
 
         public void fun_Handshake(CustomeEvetnArgs e)
