@@ -27,6 +27,7 @@ namespace MesServer1053.Tests
 
         public object Scalar(string sql)
         {
+            Db.Open(file);
             return Db.Scalar(sql);
         }
 
