@@ -35,7 +35,7 @@ namespace MesServerFunctions
         }
 
         /// <summary>A PLC event first sets its own tag in the controller, as the controller holds it.</summary>
-        public static void Handle(FunctionMES function, string line)
+        static void Handle(FunctionMES function, string line)
         {
             List<string> fields = MisDataFun.GetCmdStringList(line);
             if (fields.Count == 4 && fields[0] == "PLC")
@@ -47,7 +47,7 @@ namespace MesServerFunctions
         }
 
         /// <summary>Waits until the handlers that FunctionMES queued to the thread pool have run.</summary>
-        public static void WaitHandlers()
+        static void WaitHandlers()
         {
             int self = Thread.CurrentThread.IsThreadPoolThread ? 1 : 0;
             while (true)

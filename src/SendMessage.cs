@@ -2,6 +2,7 @@ using System;
 using System.Data;
 
 using MesServerFunctions;
+using MisDataFunDll;
 
 namespace MesServerWork
 {
@@ -47,7 +48,7 @@ namespace MesServerWork
         /// <summary>The station's row of the station table, a line a column.</summary>
         public static void ShowMoby_FirstOpName(string OpName)
         {
-            foreach (DataRow row in Db.Query("SELECT * FROM MIS_MOBY WHERE OpName = @op", ("@op", OpName)).Rows)
+            foreach (DataRow row in MisDataFun.GetMobyTableByOpName(OpName).Rows)
             {
                 foreach (DataColumn column in row.Table.Columns)
                 {
