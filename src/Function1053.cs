@@ -116,10 +116,9 @@ namespace MesServerFunctions
                             case "63":
                                 string plcstatus;
                                 // The status is read from the controller, not taken from the
-                                // received value. In the condition below, "1" already differs from
-                                // "true", so only the text "true" reports status 1.
+                                // received value; "true" and "1" report status 1.
                                 MIS_BASE.Read_TagTypeID(63, OpName, out plcstatus);
-                                if (plcstatus.ToLower() != "true" || plcstatus.ToLower() == "1")
+                                if (plcstatus.ToLower() != "true" && plcstatus.ToLower() != "1")
                                 {
                                     SendMessageFun.SendInfomation("PlcStatus", "0", OpName);
                                 }
@@ -327,8 +326,10 @@ namespace MesServerFunctions
 
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MisDataSaveDate.FuntionMesRead.Alarm_SaveFileLog4Error(System.Reflection.MethodBase.GetCurrentMethod().Name, e, "Fun1053", ex);
+                SendMessageFun.AsyncSendMessage_Notice(((CustomeEvetnArgs)e).OpName, "【" + ((CustomeEvetnArgs)e).OpName + "】条码处理失败：" + ex.Message, "misServer");
             }
         }
 
@@ -440,8 +441,7 @@ namespace MesServerFunctions
                     string iqcWlm = MIS_BASE.ReadPLC(40, OpName).ToString();
                     DataTable dt =MisDataFun.XD_MaterialsVerify(OpName,EngineID,iqcWlm,wzqy);
                     // The procedure returns at least one row with a "result" column; 1 means pass.
-                    // An empty table throws, and the empty catch leaves the result signal
-                    // unchanged.
+                    // An empty table or a failed read throws, and the catch answers fail (2).
                     int result = Convert.ToInt32(dt.Rows[0]["result"]);
                     if (result == 1)
                     {
@@ -461,8 +461,16 @@ namespace MesServerFunctions
                     MIS_BASE.WritePLC(95,OpName,0);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MisDataSaveDate.FuntionMesRead.Alarm_SaveFileLog4Error(System.Reflection.MethodBase.GetCurrentMethod().Name, e, "Fun1053", ex);
+                try
+                {
+                    MIS_BASE.WritePLC(95, ((CustomeEvetnArgs)e).OpName, 2);
+                }
+                catch (Exception)
+                {
+                }
             }
            
         }
@@ -474,11 +482,11 @@ namespace MesServerFunctions
                 CustomeEvetnArgs e1 = (CustomeEvetnArgs)e;
                 string OpName = Convert.ToString(e1.OpName);
                 Int32 value = Convert.ToInt32(e1.TagValue);
-                // The read flag is pulsed 0 then 1, with 500 ms between, so the page sees a fresh
-                // rising edge even if the flag was already 1.
+                // The read flag is pulsed 0 then to the controller's value, with 500 ms between, so
+                // the page sees a fresh rising edge even if the flag was already 1.
                 MisDataFun.MobySendWebAndSaveData(OpName,MisDataFun.MobyTagType.MesRead, "0");
                 Thread.Sleep(500);
-                MisDataFun.MobySendWebAndSaveData(OpName,MisDataFun.MobyTagType.MesRead, "1");
+                MisDataFun.MobySendWebAndSaveData(OpName,MisDataFun.MobyTagType.MesRead, value.ToString());
 
                 if (value == 1)
                 {
@@ -768,8 +776,10 @@ namespace MesServerFunctions
                         
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MisDataSaveDate.FuntionMesRead.Alarm_SaveFileLog4Error(System.Reflection.MethodBase.GetCurrentMethod().Name, e, "Fun1053", ex);
+                SendMessageFun.AsyncSendMessage_Notice(((CustomeEvetnArgs)e).OpName, "【" + ((CustomeEvetnArgs)e).OpName + "】页面指令处理失败：" + ex.Message, "misServer");
             }
         }
 
@@ -910,8 +920,9 @@ namespace MesServerFunctions
             }
 
             //发送PLC状态到网页
-            string StatusInfo = "false";
-            if (StatusInfo.ToLower() != "true" || StatusInfo.ToLower() == "1")
+            string StatusInfo;
+            MIS_BASE.Read_TagTypeID(63, OpName, out StatusInfo);
+            if (StatusInfo.ToLower() != "true" && StatusInfo.ToLower() != "1")
             {
                 SendMessageFun.SendInfomation("PlcStatus", "0", OpName);
             }

@@ -51,11 +51,11 @@ namespace MesServer1053.Tests
         }
 
         [Fact]
-        public void Plc_status_is_1_only_when_the_tag_reads_true()
+        public void Plc_status_is_1_when_the_tag_reads_true_or_1()
         {
             Station station = new Station();
-            Assert.Equal("MES|PlcStatus|OPS|1\n", station.Run(Plc("OPS", 63, true)));
-            Assert.Equal("MES|PlcStatus|OPS|0\n", station.Run(Plc("OPS", 63, 1)));
+            Assert.Equal("MES|PlcStatus|OPS|1\n", station.Run(Plc("OPS", 63, 1)));
+            Assert.Equal("MES|PlcStatus|OPS|0\n", station.Run(Plc("OPS", 63, false)));
         }
 
         [Fact]

@@ -68,6 +68,7 @@ namespace MesServer1053.Tests
             Assert.Equal("PLC write OP1053 tag 95 = 2\n", wrong);
             Assert.Contains("物料码:GB-9", (string)station.Scalar("SELECT Text FROM MesLog WHERE LogType = 'Error'"));
             Assert.Equal("PLC write OP1053 tag 95 = 0\n", station.Run(Plc("OP1053", 65, 0)));
+            Assert.Equal("PLC write OP1053 tag 95 = 2\n", station.Run(Plc("OP1053", 201, "x"), Plc("OP1053", 65, 1)));
         }
     }
 }
