@@ -32,10 +32,10 @@ namespace MesServerFunctions
                 // name, value); fewer fields make the indexing below throw, and this method has no
                 // catch.
                 List<string> recDataList = MisDataFun.GetCmdStringList(recData);
-                string strHead = recDataList[0].ToString();
-                string Command = recDataList[1].ToString();
-                string OpName = recDataList[2].ToString();
-                string TagValue = recDataList[3].ToString();
+                string strHead = recDataList[0];
+                string Command = recDataList[1];
+                string OpName = recDataList[2];
+                string TagValue = recDataList[3];
                 CustomeEvetnArgs e = new CustomeEvetnArgs();
                 switch (strHead)
                 {
@@ -59,7 +59,6 @@ namespace MesServerFunctions
                         // object, and it replaces the event built above; OpName, TagID and
                         // TagTypeCodeID come from that JSON.
                         e = JsonConvert.DeserializeObject<CustomeEvetnArgs>(TagValue);
-                        string tagid=e.TagID.ToString();
                         string tagvalue = "";
                         // Boolean tag values are normalized to "0"/"1" so handlers can run
                         // Convert.ToInt32 on them; e.g. "True" becomes "1", while "5" passes
@@ -255,8 +254,7 @@ namespace MesServerFunctions
             MIS_BASE.GetEngineTypeFromPLC(OpName, out EngineTypeID, out EngineType, out EngineID, out PartPallet_Code,out OrderForm);
 
 
-            // PartPallet_Code is already an int, so this conversion changes no value.
-            EngineTypeGetOver_PLC_Work(OpName, EngineTypeID, EngineType, EngineID, Convert.ToInt32(PartPallet_Code),OrderForm);
+            EngineTypeGetOver_PLC_Work(OpName, EngineTypeID, EngineType, EngineID, PartPallet_Code,OrderForm);
         }
 
         private void EngineTypeGetOver_PLC_Work_Skip(string OpName)
@@ -285,9 +283,8 @@ namespace MesServerFunctions
             try
             {
                 CustomeEvetnArgs e1 = (CustomeEvetnArgs)e;
-                string OpName = Convert.ToString(e1.OpName);
+                string OpName = e1.OpName;
                 string TagValue = Convert.ToString(e1.TagValue);
-                string strpartcode = "";
                 bool checkOk = false;
 
                 // The scan is checked and stored against this station; checkOk reports whether the
@@ -339,7 +336,7 @@ namespace MesServerFunctions
             try
             {
                 CustomeEvetnArgs e1 = (CustomeEvetnArgs)e;
-                string OpName = Convert.ToString(e1.OpName);
+                string OpName = e1.OpName;
                 // Only a TagValueUp of "6" triggers the type load. The web command
                 // "SelectOrderForm" sets it so it can reuse this path.
                 if (e1.TagValueUp.ToString() == "6")
@@ -408,7 +405,7 @@ namespace MesServerFunctions
             try
             {
                 CustomeEvetnArgs e1 = (CustomeEvetnArgs)e;
-                string OpName = Convert.ToString(e1.OpName);
+                string OpName = e1.OpName;
                 // A non-numeric value throws, and the empty catch drops the heartbeat.
                 Int32 HeartBeat = Convert.ToInt32(e1.TagValue);
                 MIS_BASE.WritePLC(15, OpName, HeartBeat);
@@ -422,7 +419,7 @@ namespace MesServerFunctions
             try
             {
                 CustomeEvetnArgs e1 = (CustomeEvetnArgs)e;
-                string OpName = Convert.ToString(e1.OpName);
+                string OpName = e1.OpName;
                 // 1 asks for a material verification; any other value resets the result signal to
                 // 0.
                 int value = Convert.ToInt32(e1.TagValue);
@@ -480,7 +477,7 @@ namespace MesServerFunctions
             try
             {
                 CustomeEvetnArgs e1 = (CustomeEvetnArgs)e;
-                string OpName = Convert.ToString(e1.OpName);
+                string OpName = e1.OpName;
                 Int32 value = Convert.ToInt32(e1.TagValue);
                 // The read flag is pulsed 0 then to the controller's value, with 500 ms between, so
                 // the page sees a fresh rising edge even if the flag was already 1.
@@ -544,7 +541,7 @@ namespace MesServerFunctions
             try
             {
                 CustomeEvetnArgs e1 = (CustomeEvetnArgs)e;
-                string OpName = Convert.ToString(e1.OpName);
+                string OpName = e1.OpName;
                 Int32 value = Convert.ToInt32(e1.TagValue);
 
                 //清除工作PLC与DB中标志
@@ -571,7 +568,7 @@ namespace MesServerFunctions
             try
             {
                 CustomeEvetnArgs e1 = (CustomeEvetnArgs)e;
-                string OpName = Convert.ToString(e1.OpName);
+                string OpName = e1.OpName;
                 string TagValue = Convert.ToString(e1.TagValue);
                 string[] str = TagValue.Split('|');
                 // The value must hold exactly one '|'. Any other count drops the command without a
@@ -580,16 +577,15 @@ namespace MesServerFunctions
                 {
                     return;
                 }
-                string Command = str[0].ToString();
-                string TagValue_2 = str[1].ToString();
+                string Command = str[0];
+                string TagValue_2 = str[1];
 
                 // Parts separated by '&' are only counted. Single-value commands refuse input that
                 // has more than one part.
                 string[] ss = TagValue_2.Split('&');
                 int strCount = ss.Length;
 
-                string engineID = "";
-                // The lookup tables are built lazily on first use; if they are still null after
+                // The lookup table is built lazily on first use; if it is still null after
                 // that, the command is dropped.
                 if (MIS_BASE.hashtable_EngineGetOver_EngineTypeID == null)
                 {
@@ -598,11 +594,6 @@ namespace MesServerFunctions
                 if (MIS_BASE.hashtable_EngineGetOver_EngineTypeID == null)
                 {
                     return;
-                }
-                // The ID of the last loaded product is read here, but nothing below uses it.
-                if (MIS_BASE.hashtable_EngineGetOver_EngineID.ContainsKey(OpName))
-                {
-                    engineID = MIS_BASE.hashtable_EngineGetOver_EngineID[OpName].ToString();
                 }
 
                 CustomeEvetnArgs ee = new CustomeEvetnArgs();
@@ -632,7 +623,7 @@ namespace MesServerFunctions
                             // it. Negative numbers also pass this check.
                             if (onLineState <= 2)
                             {
-                                MIS_BASE.Write_OnLineState(OpName, Convert.ToInt32(TagValue_2));
+                                MIS_BASE.Write_OnLineState(OpName, onLineState);
                                 if (onLineState == 2) SendMessage.AsyncSendMessage_Notice(OpName, "屏蔽MES！");
                                 if (onLineState == 0) SendMessage.AsyncSendMessage_Notice(OpName, "启用MES！");
                             }
@@ -916,7 +907,7 @@ namespace MesServerFunctions
             MIS_BASE.Read_QualityMask(OpName, out qualityMask);
             if (qualityMask == 1)
             {
-                SendMessageFun.SendInfomation("QualityMask", Convert.ToString(Convert.ToInt32(qualityMask)), OpName);
+                SendMessageFun.SendInfomation("QualityMask", Convert.ToString(qualityMask), OpName);
             }
 
             //发送PLC状态到网页
@@ -941,7 +932,7 @@ namespace MesServerFunctions
             try
             {
                 CustomeEvetnArgs e1 = (CustomeEvetnArgs)e;
-                string OpName = Convert.ToString(e1.OpName);
+                string OpName = e1.OpName;
                 Int32 value = Convert.ToInt32(e1.TagValue);
                     int qualityMask;
                     MIS_BASE.Read_QualityMask(OpName, out qualityMask);
@@ -968,7 +959,7 @@ namespace MesServerFunctions
             try
             {
                 CustomeEvetnArgs e1 = (CustomeEvetnArgs)e;
-                string OpName = Convert.ToString(e1.OpName);
+                string OpName = e1.OpName;
                 Int32 value = Convert.ToInt32(e1.TagValue);
             }
             catch (Exception)

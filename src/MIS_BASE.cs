@@ -40,9 +40,8 @@ namespace MesServerWork
 
     public static class MIS_BASE
     {
-        // Station -> product type id / product id of the last type load, built from the station table.
+        // Station -> product type id of the last type load, built from the station table.
         public static Hashtable hashtable_EngineGetOver_EngineTypeID;
-        public static Hashtable hashtable_EngineGetOver_EngineID;
 
         public static object ReadPLC(int tagTypeID, string OpName)
         {
@@ -118,13 +117,10 @@ namespace MesServerWork
         public static void InitHashtable_MesServerCode()
         {
             Hashtable typeIds = new Hashtable();
-            Hashtable ids = new Hashtable();
-            foreach (DataRow row in Db.Query("SELECT OpName, 产品型号代码_MES, 变速器序列号_MES FROM MIS_MOBY").Rows)
+            foreach (DataRow row in Db.Query("SELECT OpName, 产品型号代码_MES FROM MIS_MOBY").Rows)
             {
                 typeIds[row["OpName"]] = row["产品型号代码_MES"];
-                ids[row["OpName"]] = row["变速器序列号_MES"];
             }
-            hashtable_EngineGetOver_EngineID = ids;
             hashtable_EngineGetOver_EngineTypeID = typeIds;
         }
 
