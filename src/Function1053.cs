@@ -434,9 +434,9 @@ namespace MesServerFunctions
 
                     // Tag 201 holds the material type and tag 40 the material code; both are read
                     // from the controller at the time of the request, not taken from the event.
-                    int wzqy =Convert.ToInt32(MIS_BASE.ReadPLC(201, OpName));
-                    string iqcWlm = MIS_BASE.ReadPLC(40, OpName).ToString();
-                    DataTable dt =MisDataFun.XD_MaterialsVerify(OpName,EngineID,iqcWlm,wzqy);
+                    int materialType =Convert.ToInt32(MIS_BASE.ReadPLC(201, OpName));
+                    string materialCode = MIS_BASE.ReadPLC(40, OpName).ToString();
+                    DataTable dt =MisDataFun.XD_MaterialsVerify(OpName,EngineID,materialCode,materialType);
                     // The procedure returns at least one row with a "result" column; 1 means pass.
                     // An empty table or a failed read throws, and the catch answers fail (2).
                     int result = Convert.ToInt32(dt.Rows[0]["result"]);
@@ -449,7 +449,7 @@ namespace MesServerFunctions
                     else
                     {
                         MIS_BASE.WritePLC(95, OpName, 2);
-                        string strErrorDetails = "【" + OpName + "】"+"产品:" + EngineID + " | 物料码:" + iqcWlm + " | 物料类型:" + wzqy + " 物料校验失败！";
+                        string strErrorDetails = "【" + OpName + "】"+"产品:" + EngineID + " | 物料码:" + materialCode + " | 物料类型:" + materialType + " 物料校验失败！";
                         ApiLogHelper.SaveMesLog(OpName, "MaterialsVerify " + strErrorDetails, MesLogType.Error);
                     }
                 }
@@ -494,10 +494,10 @@ namespace MesServerFunctions
                     string  EngineType = dr["发动机型号_MES"].ToString();
                     string SerialNumber = dr["变速器序列号_MES"].ToString();
                     string OrderForm = dr["订单号_MES"].ToString();
-                    bool worKStart = Convert.ToBoolean(dr["允许工作"]);
+                    bool workAllowed = Convert.ToBoolean(dr["允许工作"]);
                     // Saving is refused until work has been allowed, so no part is recorded for a
                     // cycle that never started.
-                    if (worKStart==false)
+                    if (workAllowed==false)
                     {
                         string strErrorDetailsNotAllowed = "【" + OpName + "】请先开始订单生产后再进行保存，当前未允许工作!";
                         SendMessage.AsyncSendMessage_Notice(OpName, strErrorDetailsNotAllowed);
@@ -524,8 +524,8 @@ namespace MesServerFunctions
                     MisDataFun.MobySendWebAndSaveData(OpName, MisDataFun.MobyTagType.MesReadOver, "0");
                     MisDataFun.MobySendWebAndSaveData(OpName, MisDataFun.MobyTagType.FixAllow, "0");
 
-                    string strErrorDetails = "【" + OpName + "】工件数据保存完成!";
-                    SendMessage.AsyncSendMessage_Notice(OpName, strErrorDetails);
+                    string strDetails = "【" + OpName + "】工件数据保存完成!";
+                    SendMessage.AsyncSendMessage_Notice(OpName, strDetails);
                 }
 
             }
@@ -570,20 +570,20 @@ namespace MesServerFunctions
                 CustomeEvetnArgs e1 = (CustomeEvetnArgs)e;
                 string OpName = e1.OpName;
                 string TagValue = Convert.ToString(e1.TagValue);
-                string[] str = TagValue.Split('|');
+                string[] parts = TagValue.Split('|');
                 // The value must hold exactly one '|'. Any other count drops the command without a
                 // reply.
-                if (str.Length != 2)
+                if (parts.Length != 2)
                 {
                     return;
                 }
-                string Command = str[0];
-                string TagValue_2 = str[1];
+                string Command = parts[0];
+                string commandValue = parts[1];
 
                 // Parts separated by '&' are only counted. Single-value commands refuse input that
                 // has more than one part.
-                string[] ss = TagValue_2.Split('&');
-                int strCount = ss.Length;
+                string[] commandValues = commandValue.Split('&');
+                int strCount = commandValues.Length;
 
                 // The lookup table is built lazily on first use; if it is still null after
                 // that, the command is dropped.
@@ -596,9 +596,9 @@ namespace MesServerFunctions
                     return;
                 }
 
-                CustomeEvetnArgs ee = new CustomeEvetnArgs();
-                ee.OpName = OpName;
-                ee.TagValue = TagValue_2;
+                CustomeEvetnArgs commandArgs = new CustomeEvetnArgs();
+                commandArgs.OpName = OpName;
+                commandArgs.TagValue = commandValue;
 
                 switch (Command)
                 {
@@ -608,7 +608,7 @@ namespace MesServerFunctions
                         {
                             return;
                         }
-                        fun_Barcode(ee);
+                        fun_Barcode(commandArgs);
                         break;
 
                     case "OnLineState":
@@ -618,7 +618,7 @@ namespace MesServerFunctions
                             {
                                 return;
                             }
-                            int onLineState = Convert.ToInt32(TagValue_2);
+                            int onLineState = Convert.ToInt32(commandValue);
                             // Values 0 to 2 are accepted: 2 disables the MES link and 0 enables
                             // it. Negative numbers also pass this check.
                             if (onLineState <= 2)
@@ -650,7 +650,7 @@ namespace MesServerFunctions
                         {
                             return;
                         }
-                        MIS_BASE.Write_IsAutoGetEngineID(OpName, Convert.ToInt32(TagValue_2));
+                        MIS_BASE.Write_IsAutoGetEngineID(OpName, Convert.ToInt32(commandValue));
                         break;
 
                     case "PartPalletGoOver":
@@ -684,7 +684,7 @@ namespace MesServerFunctions
                         {
                             return;
                         }
-                        MIS_BASE.Write_PalletCode(OpName,Convert.ToInt32( TagValue_2));
+                        MIS_BASE.Write_PalletCode(OpName,Convert.ToInt32( commandValue));
                         break;
 
                     case "Normal":
@@ -709,7 +709,7 @@ namespace MesServerFunctions
                         // 1 marks the pallet as a repair pallet (pallet info 3); 0 accepts it as a
                         // normal pallet and marks material as verified. Other values do nothing,
                         // and non-numeric text throws.
-                        if (Convert.ToInt32(TagValue_2) == 1)
+                        if (Convert.ToInt32(commandValue) == 1)
                         {
                             //是托盘上线，发送返修标志到左1工位，PLC点动开始按钮
                             MIS_BASE.Write_PalletInfo(OpName, 3); //返修托盘
@@ -717,7 +717,7 @@ namespace MesServerFunctions
 
                             IsNeedRepaire_OK(OpName);
                         }
-                        else if (Convert.ToInt32(TagValue_2) == 0)
+                        else if (Convert.ToInt32(commandValue) == 0)
                         {
                             MIS_BASE.Write_UpdatePalletOK(OpName, true);
                             MIS_BASE.Write_MaterialVerifyOver(OpName,true);
@@ -754,15 +754,15 @@ namespace MesServerFunctions
                         EngineTypeGetOver_PLC_Work_two(OpName);
                         break;
                     case "SelectOrderForm":
-                        ee.TagValueUp = "6";
-                        EngineTypeGetOver_PLC(ee);
+                        commandArgs.TagValueUp = "6";
+                        EngineTypeGetOver_PLC(commandArgs);
                         break;
                     case "outLineOpNameWorkOver":
-                        ee.TagValueUp = "6";
+                        commandArgs.TagValueUp = "6";
                         // The value is forced to 1 so the save runs as if the controller had
                         // requested it. It runs on the current thread, not on the pool.
-                        ee.TagValue = 1;
-                        MesRead(ee);
+                        commandArgs.TagValue = 1;
+                        MesRead(commandArgs);
                         break;
                         
                 }
@@ -824,10 +824,10 @@ namespace MesServerFunctions
         /// </summary>
         private void InitAlarm(string Opname)
         {
-            Hashtable hastable = null;
+            Hashtable alarms = null;
             //报警信息
-            MisDataSaveDate.FuntionMesRead.Alarm_InitAlarm_Send(Opname, ref hastable);
-            foreach (DictionaryEntry entry in hastable)
+            MisDataSaveDate.FuntionMesRead.Alarm_InitAlarm_Send(Opname, ref alarms);
+            foreach (DictionaryEntry entry in alarms)
             {
                 string alarmKey = entry.Key.ToString();
                 string alarmValue = entry.Value.ToString();
@@ -862,11 +862,11 @@ namespace MesServerFunctions
                 SendMessageFun.SendInfomation("PartLoad", Convert.ToString(Convert.ToInt32(partLoad)), OpName);
             }
 
-            bool outputStart;
-            MIS_BASE.Read_EngineGetOver_PLC(OpName, out outputStart);
-            if (outputStart)
+            bool engineTypeGetOver;
+            MIS_BASE.Read_EngineGetOver_PLC(OpName, out engineTypeGetOver);
+            if (engineTypeGetOver)
             {
-                SendMessageFun.SendInfomation("EngineTypeGetOverPLC", Convert.ToString(Convert.ToInt32(outputStart)), OpName);
+                SendMessageFun.SendInfomation("EngineTypeGetOverPLC", Convert.ToString(Convert.ToInt32(engineTypeGetOver)), OpName);
                 SendMessage.ShowMoby_FirstOpName(OpName);
                 SendMessage.MaterialList_FirstOpName(OpName);
             }
@@ -896,11 +896,11 @@ namespace MesServerFunctions
             }
 
 
-            bool mats;
-            MIS_BASE.Read_MaterialVerifyOver(OpName, out mats);
-            if (mats)
+            bool materialVerifyOver;
+            MIS_BASE.Read_MaterialVerifyOver(OpName, out materialVerifyOver);
+            if (materialVerifyOver)
             {
-                SendMessageFun.SendInfomation("MaterialVerifyOver", Convert.ToString(Convert.ToInt32(mats)), OpName);
+                SendMessageFun.SendInfomation("MaterialVerifyOver", Convert.ToString(Convert.ToInt32(materialVerifyOver)), OpName);
             }
 
             int qualityMask;
