@@ -344,7 +344,6 @@ namespace MesServerFunctions
                     // Fix-allow is withdrawn first so the station cannot work while the new
                     // order's type is being loaded.
                     MIS_BASE.Write_FixAllow(OpName, false);
-                    #region  修改读取方式
                     // An empty order number is passed, so the lookup picks the order itself and
                     // returns it in OrderForm.
                     string orderform = "";      
@@ -390,7 +389,6 @@ namespace MesServerFunctions
                     MIS_BASE.Write_OrderForm_MES(OpName, OrderForm);
                     // A pallet code of 0 is passed because this path has no pallet code.
                     EngineTypeGetOver_PLC_Work(OpName, EngineTypeID, EngineType, EngineID, 0, OrderForm);
-                    #endregion
                 }
             }
             catch (Exception ex)
@@ -839,7 +837,7 @@ namespace MesServerFunctions
         {
 
             //****************PLC返修施工号**************
-            int repairstatus = Convert.ToInt32(MIS_BASE.ReadPLC(30, OpName));
+            int repairstatus = Convert.ToInt32(MIS_BASE.ReadPLC((int)Tag.RepairStatus, OpName));
             //发送信息到网页
             string sendstrPartStatusPLC = "MES|checkWorkOverIsShow|" + OpName + "|" + repairstatus.ToString();
             SendMessage.AsyncSendMessage(sendstrPartStatusPLC);
